@@ -447,50 +447,48 @@ namespace belmeto
 
                     }
 
-                    List<gpf> distinctValues = gpfExportList.Distinct(new DistinctItemComparer()).ToList();
-                    List<gpf> thisList = new List<gpf>();
-                    foreach (gpf v in distinctValues)
-                    {
-                        thisList.Add(v);
-                    }
-
-                    int count = 1;
-                    foreach (gpf n in thisList)
-                    {
-                        n.pointNumber = count;
-                        count++;
-                    }
-
-                    if (writeHeader)
-                    {
-                        strBuilder.AppendLine(";BELMETO GROUND PLOT FILE VERSION 2");
-                    }
-                    foreach (gpf g in thisList)
-                    {
-                        if (g.easting.Length > 0)
-                        {
-                            // pageNumber + streamNumber is integer addition before the string
-                            // join. For example, page 1, stream 2, point 7 gives "3  7".
-                            strBuilder.Append(pageNumber + streamNumber + "  " + g.pointNumber.ToString());
-                            strBuilder.Append(",\"");
-                            strBuilder.Append(g.label);
-                            strBuilder.Append("\",");
-                            strBuilder.Append(-1 * Double.Parse(g.easting));
-                            strBuilder.Append(",");
-                            strBuilder.Append(g.northing);
-                            strBuilder.Append(",");
-                            strBuilder.Append(g.level);
-                            // Each row gets a fixed trailing text field after the level.
-                            strBuilder.Append(",PDF CONVERT, \", \", \"");
-                            strBuilder.Append("\r\n");
-                        }
-                    }
-
-                    // strBuilder is never cleared between streams, so after the last stream this
-                    // holds the output of every stream, each with its own header when writeHeader
-                    // is set.
-                    gpfExportString = strBuilder.ToString();
                 }
+
+                List<gpf> distinctValues = gpfExportList.Distinct(new DistinctItemComparer()).ToList();
+                List<gpf> thisList = new List<gpf>();
+                foreach (gpf v in distinctValues)
+                {
+                    thisList.Add(v);
+                }
+
+                int count = 1;
+                foreach (gpf n in thisList)
+                {
+                    n.pointNumber = count;
+                    count++;
+                }
+
+                if (writeHeader)
+                {
+                    strBuilder.AppendLine(";BELMETO GROUND PLOT FILE VERSION 2");
+                }
+                foreach (gpf g in thisList)
+                {
+                    if (g.easting.Length > 0)
+                    {
+                        // pageNumber + streamNumber is integer addition before the string
+                        // join. For example, page 1, stream 2, point 7 gives "3  7".
+                        strBuilder.Append(pageNumber + streamNumber + "  " + g.pointNumber.ToString());
+                        strBuilder.Append(",\"");
+                        strBuilder.Append(g.label);
+                        strBuilder.Append("\",");
+                        strBuilder.Append(-1 * Double.Parse(g.easting));
+                        strBuilder.Append(",");
+                        strBuilder.Append(g.northing);
+                        strBuilder.Append(",");
+                        strBuilder.Append(g.level);
+                        // Each row gets a fixed trailing text field after the level.
+                        strBuilder.Append(",PDF CONVERT, \", \", \"");
+                        strBuilder.Append("\r\n");
+                    }
+                }
+
+                gpfExportString = strBuilder.ToString();
             
 
             if (returnGPFString)
@@ -523,16 +521,18 @@ namespace belmeto
         }
 
         /// <summary>
-        ///  Hack to create features list
+        ///  Create features list from the features file: one feature a line, Code,Colour
         /// </summary>
         /// <param name="inputFileNamePath"></param>
         private void generateFeaturesList(string inputFileNamePath)
         {
-            // Only one entry is made, "BRK" in mid grey, so every colour maps to "BRK". The file
-            // at the given path is not read.
-            featuresList = new List<features>() {
-                    new features() { Code = "BRK", Colour = 8421504, CodedColour = intToRGB(8421504, true) },
-                };
+            featuresList = new List<features>();
+            foreach (string line in File.ReadAllLines(inputFileNamePath))
+            {
+                string[] fields = line.Split(',');
+                long colour = long.Parse(fields[1]);
+                featuresList.Add(new features() { Code = fields[0], Colour = colour, CodedColour = intToRGB(colour, true) });
+            }
         }
 
         private RGBColor intToRGB(long inputColour, bool reverse)
