@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -57,6 +58,21 @@ public class PdfTests
         Assert.Equal(header + Environment.NewLine + "P0-O1-1,\"X012/ST\",-25,15,0\r\nP0-O1-2,\"X012\",-45,35,0\r\n",
             converter.convertStreamToGPF(0, 1, "X", true));
         Assert.Equal(new[] { header, "P1-O0-1,\"BRK103/ST\",-6,5,0", "P1-O0-2,\"BRK103\",-8,7,0" }, converter.getSinglelayer(1, 0));
+
+        // Decimal operands read and write the same under a comma-decimal culture.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            converter = new pdf();
+            converter.loadPDF(makePdf(new[] { "10.5 20.25 m\n30 40.5 l\nS\n" }));
+            Assert.Equal(header + Environment.NewLine + "P0-O0-1,\"X002/ST\",-20.25,10.5,0\r\nP0-O0-2,\"X002\",-40.5,30,0\r\n",
+                converter.convertStreamToGPF(0, 0, "X", true));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -65,7 +81,7 @@ public class PdfTests
         string features = Path.GetTempFileName();
         File.WriteAllText(features, "RED,16711680\nGRN,65280\n");
         pdf converter = new pdf();
-        converter.loadPDF(makePdf(new[] { "1 0 0 RG\n10 20 m\n30 40 l\nS\n" }, new[] { "0 1 0 RG 15 25 m\n35 45 l\nS\n" }));
+        converter.loadPDF(makePdf(new[] { "q 1 0 0 RG\n10 20 m\n30 40 l\nS\n" }, new[] { "0 1 0 RG 15 25 m\n35 45 l\nS\n" }));
 
         Assert.False(converter.loadFeatures(features + ".missing"));
         Assert.True(converter.loadFeatures(features));
@@ -83,6 +99,7 @@ public class PdfTests
         string folder = Directory.CreateTempSubdirectory().FullName + "/";
         pdf converter = new pdf();
 
+        Assert.False(converter.combineLayersToGPF(path + ".missing", folder + "none.gpf", "features.csv", "BRK"));
         Assert.True(converter.combineLayersToGPF(path, folder + "all.gpf", "features.csv", "BRK"));
         Assert.Equal(header + "\r\n"
             + "P0-O0-1,\"BRK002/ST\",-20,10,0\r\nP0-O0-2,\"BRK002\",-40,30,0\r\n"

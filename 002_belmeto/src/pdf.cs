@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -82,6 +83,7 @@ namespace belmeto
                     pdfDocument = PdfReader.Open(inputFileNamePath);
                     pdfPageCount = pdfDocument.Pages.Count;
                     pdfStreamObjects = new List<PdfStream>();
+                    streamObjectList = new List<streamObjectInfo>();
 
                     // populate streamObject List for searching
                     int countPage = 0;
@@ -212,7 +214,7 @@ namespace belmeto
                     //line width
                     if (lineParts[lineParts.Length - 1].ToUpper().Equals("W") && !processingTextBlock)
                     {
-                        currentWidth = float.Parse(lineParts[lineParts.Length - 2]);
+                        currentWidth = float.Parse(lineParts[lineParts.Length - 2], CultureInfo.InvariantCulture);
                     }
 
                     // line start
@@ -231,7 +233,7 @@ namespace belmeto
                     }
 
                     //move to
-                    if (lineParts[lineParts.Length - 1].ToUpper().Equals("M") && !processingTextBlock)
+                    if (lineParts[lineParts.Length - 1].Equals("m") && !processingTextBlock)
                     {
                         currentShape = currentShape + 1;
                         if (lineParts.Length > 2)
@@ -308,9 +310,7 @@ namespace belmeto
                         strBuilder.Append(",\"");
                         strBuilder.Append(g.label);
                         strBuilder.Append("\",");
-                        // Double.Parse uses the current culture, so a comma-decimal culture reads
-                        // PDF operands such as "12.5" differently.
-                        strBuilder.Append(-1 * Double.Parse(g.easting));
+                        strBuilder.Append((-1 * Double.Parse(g.easting, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture));
                         strBuilder.Append(",");
                         strBuilder.Append(g.northing);
                         strBuilder.Append(",");
@@ -359,16 +359,16 @@ namespace belmeto
                             RGBColor currentColour = new RGBColor();
                             // RG operands are 0..1 fractions scaled to 0..255 and truncated. For
                             // example, 0.5 gives 127 and 1 gives 255.
-                            currentColour.Red = (int)(float.Parse(lineParts[0]) * 255);
-                            currentColour.Green = (int)(float.Parse(lineParts[1]) * 255);
-                            currentColour.Blue = (int)(float.Parse(lineParts[2]) * 255);
+                            currentColour.Red = (int)(float.Parse(lineParts[lineParts.Length - 4], CultureInfo.InvariantCulture) * 255);
+                            currentColour.Green = (int)(float.Parse(lineParts[lineParts.Length - 3], CultureInfo.InvariantCulture) * 255);
+                            currentColour.Blue = (int)(float.Parse(lineParts[lineParts.Length - 2], CultureInfo.InvariantCulture) * 255);
                             currentCode = getFeatureFromColour(currentColour);
                         }
 
                         //line width
                         if (lineParts[lineParts.Length - 1].ToUpper().Equals("W") && !processingTextBlock)
                         {
-                            currentWidth = float.Parse(lineParts[lineParts.Length - 2]);
+                            currentWidth = float.Parse(lineParts[lineParts.Length - 2], CultureInfo.InvariantCulture);
                         }
 
                         // line start
@@ -382,7 +382,7 @@ namespace belmeto
                         }
 
                         //move to
-                        if (lineParts[lineParts.Length - 1].ToUpper().Equals("M") && !processingTextBlock)
+                        if (lineParts[lineParts.Length - 1].Equals("m") && !processingTextBlock)
                         {
                             currentShape = currentShape + 1;
                             if (lineParts.Length > 2)
@@ -400,9 +400,9 @@ namespace belmeto
                                     {
                                         RGBColor currentColour = new RGBColor();
 
-                                        currentColour.Red = (int)(float.Parse(lineParts[k - 3]) * 255);
-                                        currentColour.Green = (int)(float.Parse(lineParts[k - 2]) * 255);
-                                        currentColour.Blue = (int)(float.Parse(lineParts[k - 1]) * 255);
+                                        currentColour.Red = (int)(float.Parse(lineParts[k - 3], CultureInfo.InvariantCulture) * 255);
+                                        currentColour.Green = (int)(float.Parse(lineParts[k - 2], CultureInfo.InvariantCulture) * 255);
+                                        currentColour.Blue = (int)(float.Parse(lineParts[k - 1], CultureInfo.InvariantCulture) * 255);
 
                                         currentCode = getFeatureFromColour(currentColour);
 
@@ -477,7 +477,7 @@ namespace belmeto
                         strBuilder.Append(",\"");
                         strBuilder.Append(g.label);
                         strBuilder.Append("\",");
-                        strBuilder.Append(-1 * Double.Parse(g.easting));
+                        strBuilder.Append((-1 * Double.Parse(g.easting, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture));
                         strBuilder.Append(",");
                         strBuilder.Append(g.northing);
                         strBuilder.Append(",");
@@ -659,7 +659,10 @@ namespace belmeto
         {
             bool bResult = false;
             pdf thisPDF = new pdf();
-            thisPDF.loadPDF(inputPDF);
+            if (!thisPDF.loadPDF(inputPDF))
+            {
+                return bResult;
+            }
             thisPDF.loadFeatures(featuresfile);
 
             // The header is written once here, and each stream is converted with writeHeader false
