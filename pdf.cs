@@ -137,7 +137,7 @@ namespace belmeto
         public int getPageElementCount(int searchPageNumber)
         {
             // Returns 0 for a page number outside the document.
-            return streamObjectList.FindAll(x => x.pageNumber == searchPageNumber).ToList().Count;
+            return streamObjectList.FindAll(x => x.pageNumber == searchPageNumber).Count;
         }
 
         /// <summary>
@@ -209,7 +209,6 @@ namespace belmeto
                 for (int i = 0; i < streamLines.Length - 1; i++)
                 {
                     string[] lineParts = streamLines[i].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                    RGBColor currentColour = new RGBColor(); currentColour.Red = 255; currentColour.Green = 255; currentColour.Blue = 255;
 
                     //line width
                     if (lineParts[lineParts.Length - 1].ToUpper().Equals("W") && !processingTextBlock)
@@ -265,7 +264,7 @@ namespace belmeto
                     if (lineParts[lineParts.Length - 1].Equals("BDC") && !processingTextBlock)
                     {
                         newLayer = true;                        
-                        currentLayer = lineParts[lineParts.Length - 2].ToString().ToUpper();
+                        currentLayer = lineParts[lineParts.Length - 2].ToUpper();
                     }
 
                     // Close Path
@@ -278,16 +277,11 @@ namespace belmeto
                 // Duplicates are matched only on easting, northing and label. The first occurrence
                 // is kept, so points stay in stream order.
                 List<gpf> distinctValues = gpfExportList.Distinct(new DistinctItemComparer()).ToList();
-                List<gpf> thisList = new List<gpf>();
-                foreach (gpf v in distinctValues)
-                {
-                    thisList.Add(v);
-                }
 
                 int count = 1;
                 // Point numbers run from 1 over the distinct list, so they restart at 1 on every
                 // call.
-                foreach (gpf n in thisList)
+                foreach (gpf n in distinctValues)
                 {
                     n.pointNumber = count;
                     count++;
@@ -298,7 +292,7 @@ namespace belmeto
                     strBuilder.AppendLine(";BELMETO GROUND PLOT FILE VERSION 2");
                 }
                 
-                foreach (gpf g in thisList)
+                foreach (gpf g in distinctValues)
                 {
                     // Records made before the first "l" or "m" have an empty easting and are left
                     // out here. They still used up a point number in the loop above.
@@ -433,7 +427,7 @@ namespace belmeto
                         if (lineParts[lineParts.Length - 1].Equals("BDC") && !processingTextBlock)
                         {
                             newLayer = true;
-                            currentLayer = lineParts[lineParts.Length - 2].ToString().ToUpper();
+                            currentLayer = lineParts[lineParts.Length - 2].ToUpper();
                         }
 
 
@@ -450,14 +444,9 @@ namespace belmeto
                 }
 
                 List<gpf> distinctValues = gpfExportList.Distinct(new DistinctItemComparer()).ToList();
-                List<gpf> thisList = new List<gpf>();
-                foreach (gpf v in distinctValues)
-                {
-                    thisList.Add(v);
-                }
 
                 int count = 1;
-                foreach (gpf n in thisList)
+                foreach (gpf n in distinctValues)
                 {
                     n.pointNumber = count;
                     count++;
@@ -467,7 +456,7 @@ namespace belmeto
                 {
                     strBuilder.AppendLine(";BELMETO GROUND PLOT FILE VERSION 2");
                 }
-                foreach (gpf g in thisList)
+                foreach (gpf g in distinctValues)
                 {
                     if (g.easting.Length > 0)
                     {
@@ -572,7 +561,7 @@ namespace belmeto
             return resultFeature;
         }
 
-        private double CompareColors(pdf.RGBColor e1, pdf.RGBColor e2)
+        private double CompareColors(RGBColor e1, RGBColor e2)
         {
             // The distance is truncated to a whole number, so colours that differ by less than one
             // unit count as equal.
@@ -725,17 +714,9 @@ namespace belmeto
 
         public string[] getSinglelayer(int page, int layer)
         {
-            List<string> gpfString = new List<string>();
             // The header is requested, so the first element is the header line whenever the stream
             // exists.
-            string[] converted = convertStreamToGPF(page, layer, "BRK", true, true).Split("\n\r".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-
-            for (int i = 0; i < converted.Length; i++)
-            {
-                gpfString.Add(converted[i]);
-            }
-
-            return gpfString.ToArray();
+            return convertStreamToGPF(page, layer, "BRK", true, true).Split("\n\r".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
         }
         #endregion
 
